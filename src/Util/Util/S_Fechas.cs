@@ -101,6 +101,9 @@ namespace Util
 
 
             DateTime firstWeek = DateTime.Parse("01-01-" + anio.ToString());
+            //si el 1 de enero es de la ultima semana del año anterior, la semana 1 empieza una semana despues
+            if (System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(firstWeek, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday) > 1)
+                firstWeek = firstWeek.AddDays(7);
             firstWeek = firstWeek.AddDays((semana - 1) * 7);
 
 
