@@ -166,7 +166,7 @@ namespace Util
 
             try
             {
-                System.Diagnostics.Process.Start(Path.GetFullPath(dir));
+                AbrirArchivo(Path.GetFullPath(dir));
             }
             catch (Exception)
             {
@@ -242,7 +242,7 @@ namespace Util
 
             try
             {
-                System.Diagnostics.Process.Start(System.IO.Path.GetFullPath(dir));
+                AbrirArchivo(System.IO.Path.GetFullPath(dir));
             }
             catch (Exception)
             {
@@ -307,7 +307,7 @@ namespace Util
 
             try
             {
-                System.Diagnostics.Process.Start(Path.GetFullPath(dir));
+                AbrirArchivo(Path.GetFullPath(dir));
             }
             catch (Exception)
             {
@@ -416,7 +416,7 @@ namespace Util
             
             try
             {
-                System.Diagnostics.Process.Start(Path.GetFullPath(dir));
+                AbrirArchivo(Path.GetFullPath(dir));
             }
             catch (Exception)
             {
@@ -483,6 +483,19 @@ namespace Util
             }
             //CERRAMOS EL ESCRITOR
             objStreamWriter.Close();
+        }
+
+        /// <summary>
+        /// Abre el archivo con el programa que el escritorio tiene asociado.
+        /// En Linux lo abre xdg-open: Process.Start de un documento no lo abre con Mono.
+        /// </summary>
+        /// <param name="ruta">Ruta completa del archivo</param>
+        private void AbrirArchivo(string ruta)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + ruta + "\"") { UseShellExecute = false });
+            else
+                System.Diagnostics.Process.Start(ruta);
         }
 
         /// <summary>
