@@ -5,6 +5,7 @@ cd "$(dirname "$0")"
 
 dotnet build tests/Util.Tests -nologo -v q
 dotnet build examples/Ejemplo -nologo -v q
+dotnet build stubs/SqlServer -nologo -v q
 
 # Puertos de los servidores de prueba
 set -a; . stubs/servicios.env; set +a
@@ -31,6 +32,10 @@ setpriv --reuid=mail --regid=mail --clear-groups \
 esperar_puerto "$UTIL_IMAP_PUERTO"
 esperar_puerto "$UTIL_SMTP_PUERTO"
 
+# SQL Server: el sustituto de stubs/SqlServer
+dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$UTIL_SQL_PUERTO" > "$trabajo/sqlserver.log" 2>&1 & pids+=($!)
+esperar_puerto "$UTIL_SQL_PUERTO"
+
 # Escritorio de pruebas propio: los CSV exportados se abren con una aplicacion que los copia a $XDG_DATA_HOME/abierto.csv
 escritorio="$trabajo/escritorio"
 export XDG_CONFIG_HOME="$escritorio/config" XDG_DATA_HOME="$escritorio/data"
@@ -41,5 +46,5 @@ printf '[Default Applications]\ntext/csv=util-abrir-csv.desktop\ntext/plain=util
 
 # Xvfb con un gestor de ventanas (openbox), que activa las ventanas como en un escritorio
 RUNNER="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-MONO_IOMAP=all xvfb-run -a bash -c 'openbox > /dev/null 2>&1 & sleep 1; exec mono "$@"' pruebas \
+MONO_IOMAP=all timeout 1200 xvfb-run -a bash -c 'openbox > /dev/null 2>&1 & sleep 1; exec mono "$@"' pruebas \
   "$RUNNER" tests/Util.Tests/bin/Debug/net48/Util.Tests.dll -noappdomain -parallel none

@@ -14,10 +14,10 @@ namespace Util.Tests
         readonly S_Import_Export_CSV csv = new S_Import_Export_CSV();
 
         /// <summary>El escritorio de pruebas (test.sh) copia aqui cada archivo que abre</summary>
-        static readonly string Abierto = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "abierto.csv");
+        internal static readonly string Abierto = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "abierto.csv");
 
         /// <summary>Espera a que el escritorio haya abierto (copiado) el archivo exportado y devuelve sus lineas</summary>
-        static string[] LineasAbiertas()
+        internal static string[] LineasAbiertas()
         {
             for (int i = 0; i < 100 && !File.Exists(Abierto); i++)
                 System.Threading.Thread.Sleep(100);
