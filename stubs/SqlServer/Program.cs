@@ -56,8 +56,6 @@ class Sesion
                         Ejecutar(Encoding.Unicode.GetString(datos, BitConverter.ToInt32(datos, 0), datos.Length - BitConverter.ToInt32(datos, 0)), new Dictionary<string, object>(), respuesta, false);
                     else if (tipo == 0x03)
                         Rpc(new Lector(datos), respuesta);
-                    else if (tipo == 0x06)
-                        respuesta.Done(0xFD, 0x0020, 0); // ATTENTION: se confirma
                     else
                         respuesta.Done(0xFD, 0, 0);
                     Enviar(respuesta.ToArray());
@@ -273,7 +271,7 @@ class Sesion
             catch (Exception e) when (e is SqliteException || e is FormatException || e is InvalidCastException || e is OverflowException)
             {
                 string mensaje = e.Message;
-                respuesta.Error(mensaje.Contains("no such table") ? 208 : mensaje.Contains("no such column") ? 207 : mensaje.Contains("syntax error") ? 102 : 50000, mensaje);
+                respuesta.Error(mensaje.Contains("no such table") ? 208 : 50000, mensaje);
                 estadoFinal = 0x0002;
             }
         }
@@ -357,11 +355,11 @@ class Lector
         return datos.AsSpan(Posicion - cuantos, cuantos).ToArray();
     }
 
-    /// <summary>TYPE_INFO y valor: INTN, BITN, FLTN, VARCHAR, NVARCHAR, CHAR y NCHAR</summary>
+    /// <summary>TYPE_INFO y valor: INTN, BITN, VARCHAR y NVARCHAR</summary>
     public object Valor()
     {
         byte tipo = Byte();
-        if (tipo == 0x26 || tipo == 0x68 || tipo == 0x6D)
+        if (tipo == 0x26 || tipo == 0x68)
         {
             Byte();
             byte[] valor = Bytes(Byte());
@@ -369,13 +367,11 @@ class Lector
                 return null;
             if (tipo == 0x68)
                 return valor[0] != 0;
-            if (tipo == 0x6D)
-                return valor.Length == 4 ? BitConverter.ToSingle(valor) : BitConverter.ToDouble(valor);
             return valor.Length == 1 ? valor[0] : valor.Length == 2 ? BitConverter.ToInt16(valor) : valor.Length == 4 ? BitConverter.ToInt32(valor) : BitConverter.ToInt64(valor);
         }
-        if (tipo == 0xE7 || tipo == 0xA7 || tipo == 0xEF || tipo == 0xAF)
+        if (tipo == 0xE7 || tipo == 0xA7)
         {
-            Encoding codificacion = tipo == 0xE7 || tipo == 0xEF ? Encoding.Unicode : Encoding.Latin1;
+            Encoding codificacion = tipo == 0xE7 ? Encoding.Unicode : Encoding.Latin1;
             int maximo = UInt16();
             Bytes(5);
             if (maximo != 0xFFFF)
@@ -503,7 +499,7 @@ class Respuesta
                     UInt16(0xFFFF);
                 else
                 {
-                    string texto = valor is byte[] b ? Convert.ToHexString(b) : Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
+                    string texto = Convert.ToString(valor, System.Globalization.CultureInfo.InvariantCulture);
                     byte[] bytes = Encoding.Unicode.GetBytes(texto.Length > 4000 ? texto.Substring(0, 4000) : texto);
                     UInt16(bytes.Length);
                     Bytes(bytes);
