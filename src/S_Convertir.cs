@@ -41,7 +41,7 @@ namespace Util
                     dr = dt.NewRow();
                     for (int i = 0; !(i > j - 1); i++)
                     {
-                        dr[i] = miFila.Cells[i].Value;
+                        dr[i] = miFila.Cells[i].Value ?? DBNull.Value;
                     }
                     dt.Rows.Add(dr);
                 }
@@ -438,7 +438,7 @@ namespace Util
 
                         // Si entra no existe la columna, por lo tanto sumamos
                         if (NoArchico)
-                            if (!cell.Value.ToString().Equals(""))
+                            if (!Convert.ToString(cell.Value).Equals(""))
                                 total += decimal.Parse(cell.Value.ToString());
                     }
                     catch
@@ -468,7 +468,7 @@ namespace Util
             decimal resultadoTamano = 0;   
             resultadoTamano = decimal.Parse(tamano);
            
-            if (!unidadMedida.ToUpper().Equals("KG") | !unidadMedida.ToUpper().Equals("LT"))
+            if (!unidadMedida.ToUpper().Equals("KG") & !unidadMedida.ToUpper().Equals("LT"))
             {
                 foreach (DataRow conversion in conversiones.Rows)
                     // Desde = Unidad de medida del producto
@@ -566,7 +566,7 @@ namespace Util
         {
             WebBrowser wb = new WebBrowser();
             wb.DocumentText = html;
-            while (wb.DocumentText != html)
+            while (wb.ReadyState != WebBrowserReadyState.Complete)
                 Application.DoEvents();
             wb.Document.ExecCommand("SelectAll", false, null);
             wb.Document.ExecCommand("Copy", false, null);

@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace Util
 {
@@ -50,9 +51,12 @@ namespace Util
                     //organizamos los datos
                     List<string[]> Datos = new List<string[]>();
                     int max_Columnas = 0;
+                    // Cada valor empieza tras el separador: o entre comillas (puede llevar el separador dentro) o hasta el siguiente separador
+                    string sep = Regex.Escape(separator);
+                    Regex campo = new Regex(sep + "(" + DELIMITADOR + "[^" + DELIMITADOR + "]*" + DELIMITADOR + "(?=" + sep + "|$)|(?:(?!" + sep + ").)*)");
                     foreach (string l in LineasCSV)
                     {
-                        string[] valores = l.Replace(DELIMITADOR, "").Split(new string[] { separator }, System.StringSplitOptions.None);
+                        string[] valores = campo.Matches(separator + l).Cast<Match>().Select(m => m.Groups[1].Value.Replace(DELIMITADOR, "")).ToArray();
                         if (valores.Length > max_Columnas) max_Columnas = valores.Length;
                         Datos.Add(valores);
                     }
@@ -154,7 +158,7 @@ namespace Util
                         // com1;
                         // com1;com2;com3...
                         // com1;com2;com3...
-                        texto += delimitador_texto + r.Cells[Columna].Value.ToString() + delimitador_texto + separador;
+                        texto += delimitador_texto + Convert.ToString(r.Cells[Columna].Value) + delimitador_texto + separador;
                     }
                     catch { }
                 }
@@ -253,6 +257,8 @@ namespace Util
         public void ExportarCSV(string consulta, string tabla, string separador, string delimitador_texto, SqlConnection con)
         {
             DataSet datos = getConsulta(consulta, tabla, con);
+            if (datos.Tables.Count == 0) // La consulta ha fallado y getConsulta ya lo ha avisado
+                return;
             //Creamos las variables necesarias 
             int Fila, Columna, numFilas, numCol;
             String dir = Application.LocalUserAppDataPath + "\\temp " + DateTime.Now.TimeOfDay.TotalMinutes.ToString() + ".csv";
@@ -384,6 +390,8 @@ namespace Util
             for (int i = 0; i < partes.Length; i++)
                 partes[i] = constructor.QuoteIdentifier(partes[i].Trim().TrimStart('[').TrimEnd(']'));
             DataSet datos = getConsulta("select top 1 * from " + string.Join(".", partes), tabla, con);
+            if (datos.Tables.Count == 0) // La consulta ha fallado y getConsulta ya lo ha avisado
+                return;
             //Creamos las variables necesarias 
             int Columna, numFilas, numCol;
             String dir = Application.LocalUserAppDataPath + "\\temp " + DateTime.Now.TimeOfDay.TotalMinutes.ToString() + ".csv";
@@ -436,6 +444,8 @@ namespace Util
         public void ExportaryGuardar(string ruta_archivo, string consulta, string tabla, string separador, string delimitador_texto, SqlConnection con)
         {
             DataSet datos = getConsulta(consulta, tabla, con);
+            if (datos.Tables.Count == 0) // La consulta ha fallado y getConsulta ya lo ha avisado
+                return;
             //Creamos las variables necesarias 
             int Fila, Columna, numFilas, numCol;
             String dir = ruta_archivo + ".csv";

@@ -57,6 +57,16 @@ namespace ActiveUp.Net.Mail
         }
 
         /// <summary>
+        /// Cierra la sesion (LOGOUT) y la conexion; devuelve la respuesta del servidor
+        /// </summary>
+        public string Disconnect()
+        {
+            registro.Vaciar();
+            cliente.Disconnect(true);
+            return RespuestaEtiquetada();
+        }
+
+        /// <summary>
         /// La primera respuesta con etiqueta (ni "*" ni "+"): la que cierra la orden enviada
         /// </summary>
         private string RespuestaEtiquetada()

@@ -92,6 +92,20 @@ namespace Util.Tests
         }
 
         [Fact]
+        public void Dispose_CierraLaConexionImap()
+        {
+            string puerto = ":" + Config().PuertoEntrante.ToString("X4");
+            Func<int> establecidas = () => File.ReadLines("/proc/net/tcp").Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Count(c => c[2].EndsWith(puerto) && c[3] == "01");
+            Email email = new Email(Config(), EmailOperacion.Recibir);
+            int abiertas = establecidas();
+
+            email.Dispose();
+
+            Assert.Equal(abiertas - 1, establecidas());
+        }
+
+        [Fact]
         public void Errores_FechaQueNoEsDateTimeYContrasenaIncorrecta()
         {
             Email email = new Email(Config(), EmailOperacion.Recibir);

@@ -93,7 +93,7 @@ namespace Util.Tests
         }
 
         [Fact]
-        public void ExportarConsultaPlantillaYGuardar_EscribenLoQueDevuelveLaConsulta()
+        public void ExportarConsultaPlantillaYGuardar_EscribenLoQueDevuelveLaConsultaOAvisanDelError()
         {
             S_Import_Export_CSV csv = new S_Import_Export_CSV();
             File.Delete(S_Import_Export_CSVTests.Abierto);
@@ -107,6 +107,15 @@ namespace Util.Tests
             string ruta = Path.Combine(Path.GetTempPath(), "util-guardado");
             csv.ExportaryGuardar(ruta, "select Nombre, Vigente from Clientes where Id in (1, 2) order by Id", "Clientes", ";", "", Con());
             Assert.Equal(new[] { "Nombre;Vigente;", "Ana;True;", "Luis;False;" }, File.ReadAllLines(ruta + ".csv"));
+
+            var vistas = Ventanas.Atender(() =>
+            {
+                csv.ExportarCSV("select * from NoExiste", "x", ";", "", Con());
+                csv.ExportarPlantilla("NoExiste", ";", "", Con());
+                csv.ExportaryGuardar(ruta + "-mal", "select * from NoExiste", "x", ";", "", Con());
+            }, f => Ventanas.Pulsar(f, "OK"));
+            Assert.Equal(new[] { "Error:208", "Error:208", "Error:208" }, vistas.Select(f => f.Text));
+            Assert.False(File.Exists(ruta + "-mal.csv"));
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Util.Tests
                 t.Columns.Add(c);
             t.Rows.Add("PAQ", "KG", "*", "5");
             t.Rows.Add("GR", "KG", "/", "1000");
+            t.Rows.Add("KG", "LT", "*", "2");
             return t;
         }
 
@@ -36,13 +37,15 @@ namespace Util.Tests
             dgv.Rows.Add("Ana", 1);
             dgv.Rows.Add(null, 0);
             dgv.Rows.Add("Luis", 0);
+            dgv.Rows.Add("Eva");
 
             DataTable dt = convertir.DataGridView_a_DataTable(dgv);
 
             Assert.Equal(typeof(object), dt.Columns["Nombre"].DataType);
             Assert.Equal(typeof(bool), dt.Columns["Activo"].DataType);
-            Assert.Equal(new[] { "Ana", "Luis" }, dt.Rows.Cast<DataRow>().Select(r => r["Nombre"].ToString()));
+            Assert.Equal(new[] { "Ana", "Luis", "Eva" }, dt.Rows.Cast<DataRow>().Select(r => r["Nombre"].ToString()));
             Assert.Equal(true, dt.Rows[0]["Activo"]);
+            Assert.Equal(System.DBNull.Value, dt.Rows[2]["Activo"]);
         }
 
         [Fact]
@@ -124,15 +127,16 @@ namespace Util.Tests
         }
 
         [Fact]
-        public void sumarCeldasDatagrid_TotalYPromedioIgnorandoColumnaConTexto()
+        public void sumarCeldasDatagrid_TotalYPromedioIgnorandoColumnaConTextoYCeldasVacias()
         {
             DataGridView dgv = Grid(300, "A", "B");
             dgv.AllowUserToAddRows = false;
             dgv.Rows.Add("1", "x");
+            dgv.Rows.Add(null, "y");
             dgv.Rows.Add("2", "10");
             dgv.SelectAll();
 
-            Assert.Equal(new[] { 3m, 0.75m }, convertir.sumarCeldasDatagrid(dgv.SelectedCells, 2));
+            Assert.Equal(new[] { 3m, 0.5m }, convertir.sumarCeldasDatagrid(dgv.SelectedCells, 2));
         }
 
         [Fact]
@@ -141,6 +145,7 @@ namespace Util.Tests
             DataTable t = Conversiones();
             Assert.Equal(15m, convertir.getTamanoGranel(t, "3", "PAQ"));
             Assert.Equal(0.5m, convertir.getTamanoGranel(t, "500", "GR"));
+            Assert.Equal(10m, convertir.getTamanoGranel(t, "10", "kg"));
             Assert.Equal(10m, convertir.convertirUnidadMedida(t, "2", "PAQ", "KG"));
             Assert.Equal(0.5m, convertir.convertirUnidadMedida(t, "500", "gr", "kg"));
             Assert.Equal(7m, convertir.convertirUnidadMedida(t, "7", "KG", "kg"));

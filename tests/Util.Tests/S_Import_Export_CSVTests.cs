@@ -35,15 +35,15 @@ namespace Util.Tests
         }
 
         [Fact]
-        public void ImportarCSV_CabeceraComillasYLineasCortas()
+        public void ImportarCSV_CabeceraComillasConSeparadorYLineasCortas()
         {
             string archivo = Path.GetTempFileName();
-            File.WriteAllText(archivo, "Producto;Precio;Stock\n\"Tornillo\";1,5;300\nTuerca;2\n");
+            File.WriteAllText(archivo, "Producto;Precio;Stock\n\"Tornillo; M6\";1,5;300\nTuerca;2\n");
 
             DataTable t = csv.ImportarCSV(archivo, Encoding.UTF8, ";");
 
             Assert.Equal(new[] { "Producto", "Precio", "Stock" }, t.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new object[] { "Tornillo", "1,5", "300" }, t.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "Tornillo; M6", "1,5", "300" }, t.Rows[0].ItemArray);
             Assert.Equal(new object[] { "Tuerca", "2", DBNull.Value }, t.Rows[1].ItemArray);
             Assert.Throws<FileNotFoundException>(() => csv.ImportarCSV("", Encoding.UTF8, ";"));
             Assert.Throws<FileNotFoundException>(() => csv.ImportarCSV(archivo + ".no", Encoding.UTF8, ";"));
@@ -68,16 +68,17 @@ namespace Util.Tests
         }
 
         [Fact]
-        public void ExportarCSV_DataGridView_EscribeCabecerasYFilasYLoAbre()
+        public void ExportarCSV_DataGridView_EscribeCabecerasYFilasConCeldasVaciasYLoAbre()
         {
             DataGridView dgv = new DataGridView { AllowUserToAddRows = false };
             dgv.Columns.Add("A", "Producto"); dgv.Columns.Add("B", "Precio");
             dgv.Rows.Add("Tornillo", "1,5");
+            dgv.Rows.Add(null, "2");
             File.Delete(Abierto);
 
             csv.ExportarCSV(dgv, ",", "'");
 
-            Assert.Equal(new[] { "'Producto','Precio',", "'Tornillo','1,5'," }, LineasAbiertas());
+            Assert.Equal(new[] { "'Producto','Precio',", "'Tornillo','1,5',", "'','2'," }, LineasAbiertas());
         }
 
         [Fact]

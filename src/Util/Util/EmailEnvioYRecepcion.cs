@@ -4,7 +4,7 @@ using System.IO;
 
 namespace Util
 {
-    public class Email
+    public class Email : IDisposable
     {
         ActiveUp.Net.Mail.Imap4Client imap4;
         System.Net.Mail.SmtpClient smtp;
@@ -46,6 +46,15 @@ namespace Util
         }
 
         public string RespuestaConexion { get { return _RespuestaConexion; } }
+
+        ///<summary>Cierra la sesion IMAP y la conexion SMTP que esten abiertas</summary>
+        public void Dispose()
+        {
+            if (imap4 != null)
+                imap4.Disconnect();
+            if (smtp != null)
+                smtp.Dispose();
+        }
 
 
         ///<summary>Metodo que devuelve todos los emails de la bandeja</summary>
