@@ -57,7 +57,7 @@ namespace ActiveUp.Net.Mail
         }
 
         /// <summary>
-        /// Cierra la sesion (LOGOUT) y la conexion; devuelve la respuesta del servidor
+        /// Cierra la sesión (LOGOUT) y la conexión; devuelve la respuesta del servidor
         /// </summary>
         public string Disconnect()
         {
