@@ -326,11 +326,10 @@ namespace Util
             for (int i = 0; i <= inputTable.Columns.Count - 1; i++)
             {
                 DataRow newrow = table.NewRow();
-                newrow[0] = inputTable.Columns[i].ColumnName.ToString() + ":";
+                newrow[0] = inputTable.Columns[i].ColumnName + ":";
                 for (int j = 0; j <= inputTable.Rows.Count - 1; j++)
                 {
-                    string orivalue = inputTable.Rows[j][i].ToString();
-                    newrow[j + 1] = orivalue;
+                    newrow[j + 1] = inputTable.Rows[j][i].ToString();
                 }
                 table.Rows.Add(newrow);
             }
@@ -341,7 +340,7 @@ namespace Util
             {
                 int espaciadores = 0, division = 0,columnasExistentes = table.Columns.Count; 
                 division = table.Rows.Count / dividirResultadosEn;
-                if ((decimal)table.Rows.Count / (decimal)dividirResultadosEn % 1 > 0)
+                if ((decimal)table.Rows.Count / dividirResultadosEn % 1 > 0)
                     division++;
 
                 DataTable tableNueva = new DataTable();
@@ -465,8 +464,7 @@ namespace Util
         /// <returns></returns>
         public decimal getTamanoGranel(DataTable conversiones, string tamano, string unidadMedida)
         {
-            decimal resultadoTamano = 0;   
-            resultadoTamano = decimal.Parse(tamano);
+            decimal resultadoTamano = decimal.Parse(tamano);
            
             if (!unidadMedida.ToUpper().Equals("KG") & !unidadMedida.ToUpper().Equals("LT"))
             {
@@ -499,8 +497,7 @@ namespace Util
         /// <returns></returns>
         public decimal convertirUnidadMedida(DataTable conversiones, string cantidadOTamano, string desde, string hasta)
         {
-            decimal resultadoTamano = 0;
-            resultadoTamano = decimal.Parse(cantidadOTamano);
+            decimal resultadoTamano = decimal.Parse(cantidadOTamano);
             if (!desde.ToUpper().Equals(hasta.ToUpper()))
             {
                 foreach (DataRow conversion in conversiones.Rows)
@@ -535,7 +532,7 @@ namespace Util
                 }
             }
 
-            DataGridViewRow newRow = new DataGridViewRow();
+            DataGridViewRow newRow;
             for (int c = 0; c < origen.Rows.Count; c++)
             {
                 // Pasamos las filas y los valores

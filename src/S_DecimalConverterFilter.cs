@@ -12,7 +12,7 @@ namespace Util
         {
             if (m.Msg == WM_KEYDOWN)
             {
-                Keys keyCode = (Keys)Convert.ToInt32(m.WParam.ToInt32() & Convert.ToInt32(Keys.KeyCode));
+                Keys keyCode = (Keys)(m.WParam.ToInt32() & (int)Keys.KeyCode);
                 if (keyCode == Keys.Decimal)
                 {
                     SendKeys.Send(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);

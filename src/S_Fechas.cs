@@ -62,7 +62,7 @@ namespace Util
                 if (last.DayOfWeek == DayOfWeek.Sunday)
                     last = last.AddDays(-1);
 
-                while ((int)last.DayOfWeek > (int)DayOfWeek.Thursday)
+                while (last.DayOfWeek > DayOfWeek.Thursday)
                 {
                     last = last.AddDays(-1);
 
@@ -72,7 +72,7 @@ namespace Util
                     }
                 }
 
-                while ((int)last.DayOfWeek < (int)DayOfWeek.Thursday)
+                while (last.DayOfWeek < DayOfWeek.Thursday)
                 {
                     last = last.AddDays(1);
 
@@ -127,7 +127,7 @@ namespace Util
                 if (last.DayOfWeek == DayOfWeek.Sunday)
                     last = last.AddDays(-1);
 
-                while ((int)last.DayOfWeek > (int)DayOfWeek.Thursday)
+                while (last.DayOfWeek > DayOfWeek.Thursday)
                 {
                     last = last.AddDays(-1);
 
@@ -137,7 +137,7 @@ namespace Util
                     }
                 }
 
-                while ((int)last.DayOfWeek < (int)DayOfWeek.Thursday)
+                while (last.DayOfWeek < DayOfWeek.Thursday)
                 {
                     last = last.AddDays(1);
 

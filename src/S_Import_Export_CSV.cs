@@ -31,7 +31,7 @@ namespace Util
             {
                 try
                 {
-                    FileInfo fileinfo = new System.IO.FileInfo(fileName);
+                    FileInfo fileinfo = new FileInfo(fileName);
                     string datatable_name = fileinfo.Name;
                     List<string> LineasCSV = new List<string>();  //Array que almacenará las líneas del csv
                     StreamReader sr = new StreamReader(fileName, encoding);
@@ -246,7 +246,7 @@ namespace Util
 
             try
             {
-                AbrirArchivo(System.IO.Path.GetFullPath(dir));
+                AbrirArchivo(Path.GetFullPath(dir));
             }
             catch (Exception)
             {
@@ -337,8 +337,7 @@ namespace Util
             ventana.ShowHelp = false;
             ventana.Title = "Escoja un nombre para su archivo TXT";
             ventana.ValidateNames = true;
-            DialogResult openFileResult = ventana.ShowDialog();
-            if (openFileResult == System.Windows.Forms.DialogResult.OK)
+            if (ventana.ShowDialog() == DialogResult.OK)
             {
                 if (ventana.FileName.Equals(""))
                     throw new S_Excepcion("E", "Debe indicar un nombre de archivo");
@@ -521,7 +520,7 @@ namespace Util
             try
             {
                 SqlDataAdapter da = new SqlDataAdapter(consulta, con);
-                da.Fill(datos, tabla.ToString());
+                da.Fill(datos, tabla);
             }
             catch (SqlException error)
             {
