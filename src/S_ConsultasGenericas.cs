@@ -263,9 +263,9 @@ namespace Util
             if (orderBy == null) orderBy = String.Empty;
 
             //ejecutar COMO
-            String ejecutarCOMO_PM = String.Empty;
+            String revertirCOMO = String.Empty;
             if (ejecutarCOMO == null) ejecutarCOMO = String.Empty;
-            if (ejecutarCOMO != String.Empty) ejecutarCOMO_PM = " revert ";
+            if (ejecutarCOMO != String.Empty) revertirCOMO = " revert ";
 
 
             if (nombreColumnaABuscar.Equals("Cualquiera"))
@@ -311,7 +311,7 @@ namespace Util
                 if (top200) strTop = " top 200 ";
 
                 if (orderBy != String.Empty & !orderBy.Contains("order by")) orderBy = " order by " + orderBy;
-                com.CommandText = ejecutarCOMO + " select " + strTop + " * from " + nombreVista + " where [" + nombreColumnaPK + "]=[" + nombreColumnaPK + "] " + valorEnColumna + strComandoSQL + filtroAdicional + orderBy + ejecutarCOMO_PM;
+                com.CommandText = ejecutarCOMO + " select " + strTop + " * from " + nombreVista + " where [" + nombreColumnaPK + "]=[" + nombreColumnaPK + "] " + valorEnColumna + strComandoSQL + filtroAdicional + orderBy + revertirCOMO;
             }
             return Consultas_2_Dimensiones_DT(com);
         }

@@ -421,8 +421,8 @@ namespace Util
         public List<decimal> sumarCeldasDatagrid(DataGridViewSelectedCellCollection celdas, int redondeo)
         {
             decimal total = 0, promedio = 0;
-            List<decimal> listaI = new List<decimal>();
-            List<DataGridViewColumn> columnasSeleccionadas = new List<DataGridViewColumn>();
+            List<decimal> totalYPromedio = new List<decimal>();
+            List<DataGridViewColumn> columnasNoNumericas = new List<DataGridViewColumn>();
             try
             {
                 foreach (DataGridViewCell cell in celdas)
@@ -430,19 +430,19 @@ namespace Util
                     try
                     {
                         // Las columnas con valores no numericos se guardan en esta lista para ignorar el resto de sus celdas
-                        bool NoArchico = true;
-                        foreach (DataGridViewColumn columna in columnasSeleccionadas)
+                        bool columnaNumerica = true;
+                        foreach (DataGridViewColumn columna in columnasNoNumericas)
                             if (cell.OwningColumn == columna)
-                                NoArchico = false;
+                                columnaNumerica = false;
 
                         // Si entra no existe la columna, por lo tanto sumamos
-                        if (NoArchico)
+                        if (columnaNumerica)
                             if (!Convert.ToString(cell.Value).Equals(""))
                                 total += decimal.Parse(cell.Value.ToString());
                     }
                     catch
                     {
-                        columnasSeleccionadas.Add(cell.OwningColumn);
+                        columnasNoNumericas.Add(cell.OwningColumn);
                     }
                 }
                 total = decimal.Round(total, redondeo);
@@ -450,9 +450,9 @@ namespace Util
             }
             catch { }
 
-            listaI.Add(total);
-            listaI.Add(promedio);
-            return listaI;
+            totalYPromedio.Add(total);
+            totalYPromedio.Add(promedio);
+            return totalYPromedio;
         }
 
         /// <summary>
@@ -538,9 +538,9 @@ namespace Util
                 // Pasamos las filas y los valores
                 newRow = (DataGridViewRow)destino.Rows[c].Clone();
                 int i = 0;
-                foreach (DataGridViewCell row in origen.Rows[c].Cells)
+                foreach (DataGridViewCell celda in origen.Rows[c].Cells)
                 {
-                    newRow.Cells[i].Value = row.Value;
+                    newRow.Cells[i].Value = celda.Value;
                     i += 1;
                 }
                 destino.Rows.Add(newRow);

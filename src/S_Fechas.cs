@@ -55,38 +55,38 @@ namespace Util
 
             }
 
-            DateTime last = fecha;
+            DateTime jueves = fecha;
             //tengo que encontrar el jueves mas cercano
             if (fecha.Month == 1 && fecha.Day <= 7)
             {
-                if (last.DayOfWeek == DayOfWeek.Sunday)
-                    last = last.AddDays(-1);
+                if (jueves.DayOfWeek == DayOfWeek.Sunday)
+                    jueves = jueves.AddDays(-1);
 
-                while (last.DayOfWeek > DayOfWeek.Thursday)
+                while (jueves.DayOfWeek > DayOfWeek.Thursday)
                 {
-                    last = last.AddDays(-1);
+                    jueves = jueves.AddDays(-1);
 
-                    if (last.DayOfWeek == DayOfWeek.Thursday)
+                    if (jueves.DayOfWeek == DayOfWeek.Thursday)
                     {
                         break;
                     }
                 }
 
-                while (last.DayOfWeek < DayOfWeek.Thursday)
+                while (jueves.DayOfWeek < DayOfWeek.Thursday)
                 {
-                    last = last.AddDays(1);
+                    jueves = jueves.AddDays(1);
 
-                    if (last.DayOfWeek == DayOfWeek.Thursday)
+                    if (jueves.DayOfWeek == DayOfWeek.Thursday)
                     {
                         break;
                     }
                 }
-                string lastweek = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(last,
+                string semanaJueves = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(jueves,
                                        System.Globalization.CalendarWeekRule.FirstFourDayWeek,
                                        DayOfWeek.Monday).ToString();
-                if (last.DayOfWeek == DayOfWeek.Thursday && IDsemanafecha == lastweek)
+                if (jueves.DayOfWeek == DayOfWeek.Thursday && IDsemanafecha == semanaJueves)
                 {
-                    if (last.Day <= 4)
+                    if (jueves.Day <= 4)
                         primerSemana = DateTime.Parse("01-01-" + fecha.Year.ToString());
                 }
             }
@@ -119,39 +119,39 @@ namespace Util
             }
 
 
-            DateTime last = firstWeek;
+            DateTime jueves = firstWeek;
 
 
             if (firstWeek.Month == 1 && firstWeek.Day <= 7)
             {
-                if (last.DayOfWeek == DayOfWeek.Sunday)
-                    last = last.AddDays(-1);
+                if (jueves.DayOfWeek == DayOfWeek.Sunday)
+                    jueves = jueves.AddDays(-1);
 
-                while (last.DayOfWeek > DayOfWeek.Thursday)
+                while (jueves.DayOfWeek > DayOfWeek.Thursday)
                 {
-                    last = last.AddDays(-1);
+                    jueves = jueves.AddDays(-1);
 
-                    if (last.DayOfWeek == DayOfWeek.Thursday)
+                    if (jueves.DayOfWeek == DayOfWeek.Thursday)
                     {
                         break;
                     }
                 }
 
-                while (last.DayOfWeek < DayOfWeek.Thursday)
+                while (jueves.DayOfWeek < DayOfWeek.Thursday)
                 {
-                    last = last.AddDays(1);
+                    jueves = jueves.AddDays(1);
 
-                    if (last.DayOfWeek == DayOfWeek.Thursday)
+                    if (jueves.DayOfWeek == DayOfWeek.Thursday)
                     {
                         break;
                     }
                 }
-                string lastweek = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(last,
+                string semanaJueves = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(jueves,
                                       System.Globalization.CalendarWeekRule.FirstFourDayWeek,
                                       DayOfWeek.Monday).ToString();
-                if (last.DayOfWeek == DayOfWeek.Thursday && IdSemanaFecha == lastweek)
+                if (jueves.DayOfWeek == DayOfWeek.Thursday && IdSemanaFecha == semanaJueves)
                 {
-                    if (last.Day <= 4)
+                    if (jueves.Day <= 4)
                         primerSemana = DateTime.Parse("01-01-" + firstWeek.Year.ToString());
                 }
             }

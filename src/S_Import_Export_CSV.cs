@@ -355,20 +355,20 @@ namespace Util
                 catch
                 {
                 }
-                string texto1 = "";
+                string linea = "";
                 string texto = "";
                 //Definimos los controladores necesarios
                 foreach (DataRow dr in data.Rows)
                 {
                     for (Columna = 0; Columna < numCol; Columna++)
                     {
-                        texto1 += dr[Columna].ToString();
+                        linea += dr[Columna].ToString();
                     }
-                    texto = texto + texto1 + Environment.NewLine;
-                    texto1 = "";
+                    texto = texto + linea + Environment.NewLine;
+                    linea = "";
                 }
-                Stream objStreamSQL = File.OpenWrite(dir);
-                StreamWriter objStreamWriter = new StreamWriter(objStreamSQL, Encoding.Default);
+                Stream objStreamTXT = File.OpenWrite(dir);
+                StreamWriter objStreamWriter = new StreamWriter(objStreamTXT, Encoding.Default);
                 objStreamWriter.Write(texto);
                 objStreamWriter.Close();
                 new S_Excepcion("I", "Archivo Exportado con éxito");

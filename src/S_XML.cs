@@ -20,9 +20,9 @@ namespace Util
                     {
                         if (nodo.HasChildNodes)
                         {
-                            XmlNode nodo2 = FindNode(nodo.ChildNodes, nombreNodo);
-                            if (nodo2 != null)
-                                return nodo2;
+                            XmlNode nodoEncontrado = FindNode(nodo.ChildNodes, nombreNodo);
+                            if (nodoEncontrado != null)
+                                return nodoEncontrado;
                         }
                     }
                 }
